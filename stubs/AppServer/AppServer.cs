@@ -4,6 +4,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.ServiceModel;
 using System.Threading;
 using KBiEdfamBD.ServiceReference;
@@ -180,7 +181,7 @@ namespace AppServer
                     break;
                 try
                 {
-                    Query("INSERT INTO \"" + ProviderName + "\" VALUES (" + string.Join(",", new string('?', row.Length).ToCharArray()) + ")", row, 0);
+                    Query("INSERT INTO \"" + ProviderName + "\" VALUES (" + string.Join(",", Enumerable.Repeat("?", row.Length)) + ")", row, 0);
                 }
                 catch (SqliteException)
                 {

@@ -1,3 +1,5 @@
+// Part of the stand-in application server (see AppServer.cs): it works round faults of Mono's WCF
+// that a .NET client meets.
 using System;
 using System.Runtime.Serialization;
 using System.ServiceModel;
