@@ -28,7 +28,7 @@ namespace KBiEdfamBD
         ///Miembros
         KBiEdfamBD.ServiceReference.IAppServerWcf com;
         /// <summary>
-        /// Dropped connections and timeouts get exactly one reconnect and one retry. If the retry
+        /// Dropped connections get exactly one reconnect and one retry. If the retry
         /// throws, that exception leaves the method unwrapped, because it is raised inside a catch
         /// block.
         /// </summary>
@@ -63,16 +63,11 @@ namespace KBiEdfamBD
                 else
                     return ldData;
             }
-            catch (TimeoutException)
+            catch (TimeoutException te)
             {
-                // TimeoutException is not a CommunicationException, so it needs its own catch to
-                // get the same retry.
-                InicializaServer();
-                ldData = com.AS_ApplyUpdates(ProviderName, Delta, MaxErrors, out ErrorCount, ref OwnerData);
-                if (ldData == null)
-                    return System.DBNull.Value;
-                else
-                    return ldData;
+                // Timeouts are not retried: the server may still be applying the delta, and a resend
+                // would apply it twice.
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + Message);
             }
             catch (Exception e)
             {
@@ -348,13 +343,15 @@ namespace KBiEdfamBD
         }
 
         /// <summary>
-        /// The values are kept for reconnects. The channel that was there before is replaced
-        /// without being closed or aborted.
+        /// The values are kept for reconnects. The channel that was there before is aborted, since
+        /// after a failure it can't be closed, and then replaced.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
             g_valueA = valueA;
             g_valueB = valueB;
+            if (com != null)
+                ((IClientChannel)com).Abort();
             var serviceWrapper = new KactusDiscovery.ServiceWrapper<KBiEdfamBD.ServiceReference.IAppServerWcf>(valueA, valueB);
             com = serviceWrapper.Channel;
         }
@@ -563,8 +560,8 @@ namespace KBiEdfamBD
         }
 
         /// <summary>
-        /// This method retries once after a dropped connection or a timeout, like AS_ApplyUpdates.
-        /// The input is cast again in each catch because the first cast's variable belongs to the
+        /// This method retries once after a dropped connection, like AS_ApplyUpdates.
+        /// The input is cast again in the retry because the first cast's variable belongs to the
         /// try block.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
@@ -596,16 +593,10 @@ namespace KBiEdfamBD
 
                 return intRes;
             }
-            catch (TimeoutException)
+            catch (TimeoutException te)
             {
-                InicializaServer();
-                object[] arrData = (object[])pDataIN;
-                object[] objData;
-
-                int intRes = com.EjecutarSQL(arrData, out objData, out pStError);
-                pDataOUT = objData;
-
-                return intRes;
+                // Timeouts are not retried: the server may already have run the statement.
+                throw new System.Runtime.InteropServices.COMException(te.GetType().FullName + "  " + Message);
             }
             catch (Exception e)
             {

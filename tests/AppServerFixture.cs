@@ -36,14 +36,16 @@ namespace KBiEdfamBD.Tests
                 throw new InvalidOperationException("the stand-in application server did not start");
         }
 
-        /// <summary>Waits up to 20 seconds for a line of the server's output that holds text.</summary>
-        public bool WaitForLine(string text)
+        /// <summary>Waits up to 20 seconds for the server's output to hold text on this many lines.</summary>
+        public bool WaitForLine(string text, int times = 1)
         {
             for (var watch = Stopwatch.StartNew(); watch.Elapsed < TimeSpan.FromSeconds(20); Thread.Sleep(50))
-                if (lines.Any(l => l.Contains(text)))
+                if (LinesWith(text) >= times)
                     return true;
             return false;
         }
+
+        public int LinesWith(string text) => lines.Count(l => l.Contains(text));
 
         public void Stop()
         {

@@ -1,6 +1,9 @@
 using System;
 using System.IO;
+using System.Reflection;
 using System.Runtime.InteropServices;
+using System.ServiceModel;
+using System.Threading;
 using Midas;
 using Xunit;
 
@@ -220,6 +223,44 @@ namespace KBiEdfamBD.Tests
             Assert.EndsWith(UserMessage, e.Message);
             e = Assert.Throws<COMException>(() => midas[8].AS_Execute("r", "DELETE FROM r", ref args, ref owner));
             Assert.DoesNotContain(UserMessage, e.Message);
+        }
+
+        [Fact]
+        public void A_timed_out_EjecutarSQL_or_AS_ApplyUpdates_that_the_server_finishes_is_not_sent_again()
+        {
+            using var client = LoggedIn();
+            IAppServer midas = client;
+            object owner = null;
+            // Each insert into slow counts ten million rows first, which takes the server far longer than 50 ms.
+            Sql(client, "CREATE TABLE d (n INTEGER)");
+            Sql(client, "INSERT INTO d VALUES (0), (1), (2), (3), (4), (5), (6), (7), (8), (9)");
+            Sql(client, "CREATE TABLE slow (id INTEGER)");
+            Sql(client, "CREATE TRIGGER count_first AFTER INSERT ON slow BEGIN SELECT count(*) FROM d a, d b, d c, d e, d f, d g, d h; END");
+
+            // Mono's WCF prints this once the server has finished a call whose client is gone. It drops the dead
+            // session a moment later, and a reconnect that comes before that is lost, so the test waits for both.
+            const string ReplyLost = "Dropped Connection";
+            int lost = server.LinesWith(ReplyLost);
+
+            TimeOutAfter(client, 50);
+            var e = Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "INSERT INTO slow VALUES (1)" }, out _, out _));
+            Assert.EndsWith(UserMessage, e.Message);
+            Assert.True(server.WaitForLine(ReplyLost, lost + 1));
+            Thread.Sleep(500);
+            Assert.Equal(new object[] { new object[] { 1L } }, Sql(client, "SELECT count(*) FROM slow"));
+
+            TimeOutAfter(client, 50);
+            e = Assert.Throws<COMException>(() => midas.AS_ApplyUpdates("slow", new object[] { new object[] { 2 } }, 0, out _, ref owner));
+            Assert.EndsWith(UserMessage, e.Message);
+            Assert.True(server.WaitForLine(ReplyLost, lost + 2));
+            Thread.Sleep(500);
+            Assert.Equal(new object[] { new object[] { 2L } }, Sql(client, "SELECT count(*) FROM slow"));
+        }
+
+        static void TimeOutAfter(KBiEdfam client, int milliseconds)
+        {
+            var channel = (IContextChannel)typeof(KBiEdfam).GetField("com", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+            channel.OperationTimeout = TimeSpan.FromMilliseconds(milliseconds);
         }
 
         [Fact]
