@@ -242,19 +242,18 @@ namespace KBiEdfamBD.Tests
             const string ReplyLost = "Dropped Connection";
             int lost = server.LinesWith(ReplyLost);
 
-            TimeOutAfter(client, 50);
-            var e = Assert.Throws<COMException>(() => client.EjecutarSQL(new object[] { "INSERT INTO slow VALUES (1)" }, out _, out _));
-            Assert.EndsWith(UserMessage, e.Message);
-            Assert.True(server.WaitForLine(ReplyLost, lost + 1));
-            Thread.Sleep(500);
-            Assert.Equal(new object[] { new object[] { 1L } }, Sql(client, "SELECT count(*) FROM slow"));
+            void TimesOutAndLeavesRows(Action call, long rows)
+            {
+                TimeOutAfter(client, 50);
+                var e = Assert.Throws<COMException>(call);
+                Assert.EndsWith(UserMessage, e.Message);
+                Assert.True(server.WaitForLine(ReplyLost, ++lost));
+                Thread.Sleep(500);
+                Assert.Equal(new object[] { new object[] { rows } }, Sql(client, "SELECT count(*) FROM slow"));
+            }
 
-            TimeOutAfter(client, 50);
-            e = Assert.Throws<COMException>(() => midas.AS_ApplyUpdates("slow", new object[] { new object[] { 2 } }, 0, out _, ref owner));
-            Assert.EndsWith(UserMessage, e.Message);
-            Assert.True(server.WaitForLine(ReplyLost, lost + 2));
-            Thread.Sleep(500);
-            Assert.Equal(new object[] { new object[] { 2L } }, Sql(client, "SELECT count(*) FROM slow"));
+            TimesOutAndLeavesRows(() => client.EjecutarSQL(new object[] { "INSERT INTO slow VALUES (1)" }, out _, out _), 1L);
+            TimesOutAndLeavesRows(() => midas.AS_ApplyUpdates("slow", new object[] { new object[] { 2 } }, 0, out _, ref owner), 2L);
         }
 
         static void TimeOutAfter(KBiEdfam client, int milliseconds)
