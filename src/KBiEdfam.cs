@@ -285,8 +285,8 @@ namespace KBiEdfamBD
         /// failure.
         /// </summary>
         private string g_Txterror;
-        private string g_valueA;
-        private string g_valueB;
+        private string g_host;
+        private string g_port;
 
         /// <summary>
         /// The login input is stored before the call, so a later reconnect replays it even if this
@@ -337,19 +337,19 @@ namespace KBiEdfamBD
         /// </summary>
         private void InicializaServer()
         {
-            Set_Appserver(g_valueA, g_valueB);
+            Set_Appserver(g_host, g_port);
             if (ProgramLogin(g_data_in, out g_data_out, out g_Txterror) == 1)
                 throw new System.Runtime.InteropServices.COMException(g_Txterror);
         }
 
         /// <summary>
-        /// The values are kept for reconnects. The channel that was there before is aborted, since
-        /// after a failure it can't be closed, and then replaced.
+        /// The host (valueA) and port (valueB) are kept for reconnects. The channel that was there
+        /// before is aborted, since after a failure it can't be closed, and then replaced.
         /// </summary>
         public void Set_Appserver(string valueA, string valueB)
         {
-            g_valueA = valueA;
-            g_valueB = valueB;
+            g_host = valueA;
+            g_port = valueB;
             if (com != null)
                 ((IClientChannel)com).Abort();
             var serviceWrapper = new KactusDiscovery.ServiceWrapper<KBiEdfamBD.ServiceReference.IAppServerWcf>(valueA, valueB);
