@@ -299,10 +299,9 @@ namespace KBiEdfamBD
             {
                 g_data_in = p_data_in;
                 int res;
-                object[] pData = (object[])p_data_in;
                 object[] out_data;
 
-                res = com.ProgramLogin(pData, out out_data, out p_txtError);
+                res = com.ProgramLogin((object[])p_data_in, out out_data, out p_txtError);
                 p_data_out = out_data;
                 return res;
             }
@@ -352,8 +351,7 @@ namespace KBiEdfamBD
             g_port = valueB;
             if (com != null)
                 ((IClientChannel)com).Abort();
-            var serviceWrapper = new KactusDiscovery.ServiceWrapper<KBiEdfamBD.ServiceReference.IAppServerWcf>(valueA, valueB);
-            com = serviceWrapper.Channel;
+            com = new KactusDiscovery.ServiceWrapper<KBiEdfamBD.ServiceReference.IAppServerWcf>(valueA, valueB).Channel;
         }
 
         void OnChannelFaulted(object sender, EventArgs e)
@@ -479,10 +477,9 @@ namespace KBiEdfamBD
         {
             try
             {
-                object[] arrPrograma = (object[])pArrPrograma;
                 object[] objData;
 
-                com.BuscarPathProgramaArreglo(arrPrograma, pStParams, pStTipUsua, pStCodUsua, out objData);
+                com.BuscarPathProgramaArreglo((object[])pArrPrograma, pStParams, pStTipUsua, pStCodUsua, out objData);
                 pDataOUT = objData;
             }
             catch (FaultException ex)
@@ -508,10 +505,7 @@ namespace KBiEdfamBD
         {
             try
             {
-                object[] arrFormulario = (object[])pDataIN;
-
-                int intRes = com.GenerarRMT(arrFormulario);
-                return intRes;
+                return com.GenerarRMT((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -536,9 +530,7 @@ namespace KBiEdfamBD
         {
             try
             {
-                object[] arrData = (object[])pDataIN;
-
-                com.AsignaEmpresa(arrData);
+                com.AsignaEmpresa((object[])pDataIN);
             }
             catch (FaultException ex)
             {
@@ -561,17 +553,14 @@ namespace KBiEdfamBD
 
         /// <summary>
         /// This method retries once after a dropped connection, like AS_ApplyUpdates.
-        /// The input is cast again in the retry because the first cast's variable belongs to the
-        /// try block.
         /// </summary>
         public int EjecutarSQL(object pDataIN, out object pDataOUT, out string pStError)
         {
             try
             {
-                object[] arrData = (object[])pDataIN;
                 object[] objData;
 
-                int intRes = com.EjecutarSQL(arrData, out objData, out pStError);
+                int intRes = com.EjecutarSQL((object[])pDataIN, out objData, out pStError);
                 pDataOUT = objData;
 
                 return intRes;
@@ -585,10 +574,9 @@ namespace KBiEdfamBD
             {
                 // If the retry throws here, it is not turned into a COMException.
                 InicializaServer();
-                object[] arrData = (object[])pDataIN;
                 object[] objData;
 
-                int intRes = com.EjecutarSQL(arrData, out objData, out pStError);
+                int intRes = com.EjecutarSQL((object[])pDataIN, out objData, out pStError);
                 pDataOUT = objData;
 
                 return intRes;
