@@ -1,7 +1,6 @@
 using System;
 using System.ServiceModel;
 using System.Runtime.InteropServices;
-using System.Runtime.CompilerServices;
 using Midas;
 
 namespace KBiEdfamBD
@@ -88,7 +87,7 @@ namespace KBiEdfamBD
             // A single scalar parameter, including the empty string set above, is sent as a
             // one-element array. For example, DBNull becomes { "" }.
             object[] aData;
-            if ((Params is object[]) && (!(Params is System.DBNull)))
+            if (Params is object[])
                 aData = (object[]) Params;
             else
             {
